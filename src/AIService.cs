@@ -153,7 +153,9 @@ namespace AlraVan
                 UIStructure = result.UIStructure,
                 NodeCount = nodeCount,
                 RawResponse = response.rawResponse,
-                Usage = result.Usage
+                Usage = result.Usage,
+                credits = result.credits,
+                remainingTrials = result.remainingTrials
             };
         }
 

@@ -191,7 +191,7 @@ namespace AlraVan
             logger?.Invoke($"  ✓ 拷贝到Common: {fileName} -> {assetsPath}");
         }
 
-        private void SetSpritesImportSettings(IEnumerable<string> assetPaths, Action<string> logger)
+        public void SetSpritesImportSettings(IEnumerable<string> assetPaths, Action<string> logger)
         {
             foreach (var assetPath in assetPaths)
             {

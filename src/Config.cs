@@ -9,8 +9,8 @@ namespace AlraVan
     /// </summary>
     public static class Config
     {
-        // 服务器地址 - 生产环境使用 HTTP 服务器
-        public const string SERVER_URL = "http://203.0.113.10:3000";
+        // 服务器地址 - 生产环境使用 HTTP 服务器（环境变量 GENERATOR_SERVER_URL 可覆盖）
+        public static readonly string SERVER_URL = Environment.GetEnvironmentVariable("GENERATOR_SERVER_URL") ?? "http://203.0.113.10:3000";
 
         // 试用额度（与服务端保持一致）
         public const int MAX_TRIAL_COUNT = 10;

@@ -146,14 +146,14 @@ namespace AlraVan
                     else if (header[15] == 0x4C)
                     {
                         int width = ((header[21] | (header[22] << 8) | (header[23] << 16)) & 0x3FFF) + 1;
-                        int height = ((header[23] >> 6) | (header[24] << 2) | ((header[25] << 10) & 0x3FFF)) + 1;
+                        int height = ((header[22] >> 6) | (header[23] << 2) | ((header[24] << 10) & 0x3FFF)) + 1;
                         return new Vector2Int(width, height);
                     }
                     else if (header[15] == 0x58)
                     {
-                        // Extended "VP8X" stores canvas size minus one in 24-bit fields.
-                        int width = ((header[24] << 16) | (header[25] << 8) | header[26]) + 1;
-                        int height = ((header[27] << 16) | (header[28] << 8) | header[29]) + 1;
+                        // Extended "VP8X" stores canvas size minus one in little-endian 24-bit fields.
+                        int width = (header[24] | (header[25] << 8) | (header[26] << 16)) + 1;
+                        int height = (header[27] | (header[28] << 8) | (header[29] << 16)) + 1;
                         return new Vector2Int(width, height);
                     }
                 }

@@ -170,9 +170,8 @@ namespace AlraVan
                 }
                 
                 // 递归创建节点树
-                _rootNode = CreateNode(prefabData, null);
                 // CreateNode already counts every node it creates, including the root.
-                _stats.nodesCreated++;
+                _rootNode = CreateNode(prefabData, null);
                 
                 // 如果指定了输出路径,保存为Prefab
                 if (!string.IsNullOrEmpty(options.OutputPath))
@@ -1528,10 +1527,10 @@ namespace AlraVan
                 if (checkmarkChild != null)
                 {
                     checkmarkChild.SetParent(bgGameObject.transform, false);
-                    var checkmarkGraphic = checkmarkChild.GetComponent<Image>();
-                    if (checkmarkGraphic != null)
+                    var movedCheckmarkGraphic = checkmarkChild.GetComponent<Image>();
+                    if (movedCheckmarkGraphic != null)
                     {
-                        toggle.graphic = checkmarkGraphic;
+                        toggle.graphic = movedCheckmarkGraphic;
                         Log($"[SetupToggleReferences] 将Checkmark移动到Background下并设置引用");
                     }
                 }
