@@ -170,8 +170,8 @@ namespace AlraVan
                 }
                 
                 // 递归创建节点树
-                // CreateNode already counts every node it creates, including the root.
                 _rootNode = CreateNode(prefabData, null);
+                // CreateNode already counts every node it creates, including the root.
                 
                 // 如果指定了输出路径,保存为Prefab
                 if (!string.IsNullOrEmpty(options.OutputPath))

@@ -85,8 +85,6 @@ namespace UnityEditor
 
     public class AssetImporter : UnityEngine.Object
     {
-        public string assetPath { get; protected set; }
-
         private static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg", ".gif", ".webp", ".bmp" };
 
         /// <summary>
@@ -94,7 +92,7 @@ namespace UnityEditor
         /// </summary>
         public static AssetImporter GetAtPath(string path) =>
             File.Exists(path) && ImageExtensions.Contains(Path.GetExtension(path).ToLowerInvariant())
-                ? new TextureImporter { assetPath = path }
+                ? new TextureImporter()
                 : null;
 
         public void SaveAndReimport() { }
@@ -133,7 +131,7 @@ namespace UnityEditor
             sb.Append(' ', depth * 2).Append(go.name)
               .Append(string.Format(CultureInfo.InvariantCulture, " pos=({0},{1}) size=({2},{3})",
                   rect.anchoredPosition.x, rect.anchoredPosition.y, rect.sizeDelta.x, rect.sizeDelta.y));
-            foreach (var component in go.components.Skip(1))
+            foreach (var component in go.GetComponents<Component>().Skip(1))
                 sb.Append(' ').Append(Describe(component));
             sb.Append('\n');
             for (int i = 0; i < rect.childCount; i++)

@@ -44,7 +44,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)_components[0];
-        public IReadOnlyList<Component> components => _components;
 
         public T AddComponent<T>() where T : Component, new()
         {
@@ -53,6 +52,8 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() where T : Component => _components.OfType<T>().FirstOrDefault();
+
+        public T[] GetComponents<T>() where T : Component => _components.OfType<T>().ToArray();
 
         internal void RemoveComponent(Component c) => _components.Remove(c);
 
@@ -72,12 +73,7 @@ namespace UnityEngine
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
-
-    public class MonoBehaviour : Behaviour { }
+    public class Behaviour : Component { }
 
     public class Transform : Component
     {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -46,7 +47,7 @@ namespace AlraVan.Tests
             var image = play.GetComponent<Image>();
             Assert.Equal("btn", image.sprite.name);
             Assert.Same(image, play.GetComponent<Button>().targetGraphic);
-            Assert.Equal(new[] { "RectTransform", "Image", "Button" }, TypeNames(play));
+            Assert.Equal(new[] { typeof(RectTransform), typeof(Image), typeof(Button) }, play.GetComponents<Component>().Select(c => c.GetType()));
 
             var panel = (RectTransform)tree.Find("Panel");
             Assert.Equal(Vector2.zero, panel.anchorMin);
@@ -69,13 +70,6 @@ namespace AlraVan.Tests
             Assert.Same(list.Find("Viewport"), scroll.viewport);
             Assert.Same(list.Find("Viewport").Find("Content"), scroll.content);
             Assert.NotNull(list.Find("Viewport").GetComponent<Mask>());
-        }
-
-        private static string[] TypeNames(GameObject go)
-        {
-            var names = new List<string>();
-            foreach (var component in go.components) names.Add(component.GetType().Name);
-            return names.ToArray();
         }
     }
 }
