@@ -58,13 +58,21 @@ namespace AlraVan.ServerStub
         /// </summary>
         public static StubServer StartOnFreePort()
         {
+            var server = new StubServer(FreeLoopbackUrl());
+            server.Start();
+            return server;
+        }
+
+        /// <summary>
+        /// 127.0.0.1 上一个空闲端口的地址
+        /// </summary>
+        public static string FreeLoopbackUrl()
+        {
             var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var server = new StubServer($"http://127.0.0.1:{port}/");
-            server.Start();
-            return server;
+            return $"http://127.0.0.1:{port}/";
         }
 
         public void Start()

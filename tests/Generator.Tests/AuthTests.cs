@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
+using AlraVan.ServerStub;
 using UnityEditor;
 using Xunit;
 
@@ -51,7 +52,8 @@ namespace AlraVan.Tests
             var auth = NewAuth();
             var email = NewEmail();
             auth.SendCodeSync(email, "register");
-            Assert.False(auth.RegisterSync(email, PASSWORD, "000000" == Code(email, "register") ? "111111" : "000000").success);
+            var wrongCode = Code(email, "register") == "000000" ? "111111" : "000000";
+            Assert.False(auth.RegisterSync(email, PASSWORD, wrongCode).success);
 
             var result = auth.RegisterSync(email, PASSWORD, Code(email, "register"));
 
@@ -222,10 +224,7 @@ namespace AlraVan.Tests
         [InlineData(404, "HTTP_ERROR")]
         public void ErrorStatus_WithoutCodeInBody_GetsFallbackCode(int status, string code)
         {
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
+            var url = StubServer.FreeLoopbackUrl();
             using var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
