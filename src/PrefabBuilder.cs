@@ -513,6 +513,10 @@ namespace AlraVan
                 {
                     colors.normalColor = ParseColor(props.normalColor);
                 }
+                if (!string.IsNullOrEmpty(props.hoverColor))
+                {
+                    colors.highlightedColor = ParseColor(props.hoverColor);
+                }
                 if (!string.IsNullOrEmpty(props.pressedColor))
                 {
                     colors.pressedColor = ParseColor(props.pressedColor);
@@ -775,11 +779,8 @@ namespace AlraVan
                 var labelRect = labelGo.AddComponent<RectTransform>();
                 labelRect.anchorMin = Vector2.zero;
                 labelRect.anchorMax = Vector2.one;
-                // The label's offsets are based on props.width plus a 10 gap. anchoredPosition is
-                // then set to zero after them, which moves the rect again.
                 labelRect.offsetMin = new Vector2(props.width + 10, 0);
                 labelRect.offsetMax = new Vector2(props.width + 10 + 100, 0);
-                labelRect.anchoredPosition = Vector2.zero;
 
                 var label = labelGo.AddComponent<Text>();
                 label.text = props.label.text;

@@ -60,7 +60,10 @@ namespace AlraVan
                     x = props.x,
                     y = props.y,
                     width = props.width,
-                    height = props.height
+                    height = props.height,
+                    rotation = props.rotation,
+                    scaleX = props.scaleX,
+                    scaleY = props.scaleY
                 },
                 children = new List<UUINode>()
             };
@@ -99,8 +102,8 @@ namespace AlraVan
 
             var props = uuiNode.props ?? new UUIProps();
             
-            // Same field rules as the root conversion: only position and size are copied up front,
-            // and everything else depends on the type switch below.
+            // Same field rules as the root conversion: only position, size, rotation and scale are
+            // copied up front, and everything else depends on the type switch below.
             var localNode = new UUINode
             {
                 type = uuiNode.type ?? "Node",
@@ -110,7 +113,10 @@ namespace AlraVan
                     x = props.x,
                     y = props.y,
                     width = props.width,
-                    height = props.height
+                    height = props.height,
+                    rotation = props.rotation,
+                    scaleX = props.scaleX,
+                    scaleY = props.scaleY
                 },
                 children = new List<UUINode>()
             };
@@ -142,7 +148,8 @@ namespace AlraVan
         private static void ApplyTypeSpecificProps(UUIProps target, UUIProps source, string type)
         {
             // The match is exact and case-sensitive. An unknown type, "Node", "Container" or a
-            // null type keeps only position and size, and all other props are discarded.
+            // null type keeps only position, size, rotation and scale, and all other props are
+            // discarded.
             switch (type)
             {
                 case "Sprite":

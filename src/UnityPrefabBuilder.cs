@@ -1021,9 +1021,9 @@ namespace AlraVan
         private Sprite LoadSprite(string spriteName)
         {
             // Lookup order: mapping by full name, mapping by file name without extension, then the
-            // fixed folders, each with the full and the base name, trying each extension. The
-            // first sprite that loads wins. Example: "icons/btn.png" also tries the mapping key
-            // "btn".
+            // fixed folders, each with the full and the base name, trying each extension and then
+            // the name as written. The first sprite that loads wins. Example: "icons/btn.png" also
+            // tries the mapping key "btn".
             if (string.IsNullOrEmpty(spriteName))
                 return null;
 
@@ -1061,7 +1061,7 @@ namespace AlraVan
 
             // LoadAssetAtPath<Sprite> returns null unless the texture is imported as a sprite, so
             // such files are passed over here.
-            string[] extensions = new[] { ".png", ".jpg", ".jpeg", ".gif", ".webp" };
+            string[] extensions = new[] { ".png", ".jpg", ".jpeg", ".gif", ".webp", "" };
             foreach (var path in directPaths)
             {
                 foreach (var ext in extensions)

@@ -104,9 +104,30 @@ namespace UnityEngine
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 offsetMin;
-        public Vector2 offsetMax;
+
+        /// <summary>
+        /// 与 Unity 相同，左下与右上偏移由 anchoredPosition、sizeDelta 与 pivot 得出；
+        /// 设置一个偏移时另一个保持不变
+        /// </summary>
+        public Vector2 offsetMin
+        {
+            get => new Vector2(anchoredPosition.x - sizeDelta.x * pivot.x, anchoredPosition.y - sizeDelta.y * pivot.y);
+            set => SetOffsets(value, offsetMax);
+        }
+
+        public Vector2 offsetMax
+        {
+            get => new Vector2(offsetMin.x + sizeDelta.x, offsetMin.y + sizeDelta.y);
+            set => SetOffsets(offsetMin, value);
+        }
+
         public Rect rect => new Rect(0, 0, sizeDelta.x, sizeDelta.y);
+
+        private void SetOffsets(Vector2 min, Vector2 max)
+        {
+            sizeDelta = new Vector2(max.x - min.x, max.y - min.y);
+            anchoredPosition = new Vector2(min.x + sizeDelta.x * pivot.x, min.y + sizeDelta.y * pivot.y);
+        }
     }
 
     public struct Rect

@@ -84,6 +84,30 @@ namespace AlraVan.Tests
         }
 
         [Fact]
+        public void BuildFromUUI_ToggleLabelStartsRightOfTheBox()
+        {
+            TestEnvironment.NewProject();
+            var uui = Structure(Node("Toggle", "Sound", new UUIProps { width = 40, height = 40, label = new LabelProps { text = "Sound" } }));
+
+            var result = new PrefabBuilder().BuildFromUUI(uui, new BuildOptions { OutputPath = "Assets/Out/Main" });
+
+            // 标签拉伸锚定在开关上：左边距开关左边缘 40 + 10，右边距右边缘 150
+            Assert.Contains("\n    Label pos=(100,0) size=(100,0) Text(\"Sound\")\n", File.ReadAllText(result.prefabPath));
+        }
+
+        [Fact]
+        public void BuildFromUUI_ButtonHoverColourBecomesHighlighted()
+        {
+            TestEnvironment.NewProject();
+            var uui = UUIAdapter.UuiToLocal(Structure(Node("Button", "Ok", new UUIProps { transition = "COLOR", hoverColor = "#FF0000" })));
+
+            var result = new PrefabBuilder().BuildFromUUI(uui, new BuildOptions());
+
+            var colors = result.rootNode.transform.Find("Ok").GetComponent<Button>().colors;
+            Assert.Equal(new Color(1, 0, 0), colors.highlightedColor);
+        }
+
+        [Fact]
         public void BuildFromUUI_NullRootFailsWithRecordedError()
         {
             var result = new PrefabBuilder().BuildFromUUI(new UUIStructure(), new BuildOptions());

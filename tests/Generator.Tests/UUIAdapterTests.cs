@@ -46,6 +46,20 @@ namespace AlraVan.Tests
         }
 
         [Fact]
+        public void UuiToLocal_CarriesRotationAndScaleToTheBuilder()
+        {
+            TestEnvironment.NewProject();
+            var star = new UUINode { type = "Sprite", name = "Star", props = new UUIProps { width = 10, height = 10, rotation = 90, scaleX = -1, scaleY = 2 } };
+            var uui = new UUIStructure { root = new UUIRoot { props = new UUIProps { rotation = 45 }, children = new List<UUINode> { star } } };
+
+            var local = UUIAdapter.UuiToLocal(uui);
+            var built = new PrefabBuilder().BuildFromUUI(local, new BuildOptions()).rootNode.transform.Find("Star");
+
+            Assert.Equal(45, local.root.props.rotation);
+            Assert.Equal((90f, -1f, 2f), (built.localRotation.eulerAngles.z, built.localScale.x, built.localScale.y));
+        }
+
+        [Fact]
         public void UuiToLocal_NullInputThrows()
         {
             Assert.Throws<Exception>(() => UUIAdapter.UuiToLocal(null));

@@ -71,5 +71,17 @@ namespace AlraVan.Tests
             Assert.Same(list.Find("Viewport").Find("Content"), scroll.content);
             Assert.NotNull(list.Find("Viewport").GetComponent<Mask>());
         }
+
+        [Fact]
+        public void BuildFromUnityPrefab_FindsNestedSpriteByNameWithoutMappings()
+        {
+            TestEnvironment.NewProject();
+            TestEnvironment.Png("Assets/AlraVan_Generated/Textures/icons/star.png", 16, 16);
+            var root = Node("Root", null, Node("Star", new[] { Component("Image", new UnityComponentProps { sprite = "icons/star.png" }) }));
+
+            var result = new UnityPrefabBuilder().BuildFromUnityPrefab(root, new BuildOptions { OutputPath = "Assets/Out/Root.prefab" });
+
+            Assert.Equal("star", result.rootNode.transform.Find("Star").GetComponent<Image>().sprite?.name);
+        }
     }
 }
