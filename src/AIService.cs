@@ -65,7 +65,7 @@ namespace AlraVan
             var fileInfo = new FileInfo(imagePath);
             if (fileInfo.Length > MAX_IMAGE_SIZE)
             {
-                throw new Exception($"图片大小超过限制 (最大 {MAX_IMAGE_SIZE / 1024 / 1024}MB，当前 {fileInfo.Length / 1024 / 1024}MB)，请压缩后重试");
+                throw new Exception($"图片大小超过限制 (最大 {MAX_IMAGE_SIZE / 1024 / 1024}MB，当前 {fileInfo.Length / 1024.0 / 1024:F2}MB)，请压缩后重试");
             }
 
             // 读取图片并转换为Base64
@@ -230,7 +230,7 @@ namespace AlraVan
             var fileInfo = new FileInfo(imagePath);
             if (fileInfo.Length > MAX_IMAGE_SIZE)
             {
-                throw new Exception($"图片大小超过限制 (最大 {MAX_IMAGE_SIZE / 1024 / 1024}MB，当前 {fileInfo.Length / 1024 / 1024}MB)，请压缩后重试");
+                throw new Exception($"图片大小超过限制 (最大 {MAX_IMAGE_SIZE / 1024 / 1024}MB，当前 {fileInfo.Length / 1024.0 / 1024:F2}MB)，请压缩后重试");
             }
 
             byte[] imageBytes = File.ReadAllBytes(imagePath);

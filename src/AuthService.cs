@@ -320,7 +320,10 @@ namespace AlraVan
                 var response = ApiClient.PostSync("/api/v1/auth/login", requestBody);
                 var result = JsonUtility.FromJson<LoginResult>(response);
 
-                Username = username;
+                if (result.success)
+                {
+                    Username = username;
+                }
                 return result;
             }
             catch (Exception ex)

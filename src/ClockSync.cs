@@ -39,14 +39,15 @@ namespace AlraVan
             long newOffset = localTimestamp - serverTimestamp;
 
             // 指数移动平均：offset = offset * 0.7 + newOffset * 0.3
-            // 检测突变：如果偏差变化超过 60 秒，直接使用新值
-            if (_offset == 0 || Math.Abs(newOffset - _offset) < _maxOffsetChange)
+            // 首次同步（偏差仍为 0）或偏差变化超过 60 秒（突变），直接使用新值
+            if (_offset != 0 && Math.Abs(newOffset - _offset) < _maxOffsetChange)
             {
                 _offset = (long)Math.Round(_offset * 0.7 + newOffset * 0.3);
             }
             else
             {
-                Debug.LogWarning($"[ClockSync] 时间偏差突变: {_offset}ms -> {newOffset}ms");
+                if (_offset != 0)
+                    Debug.LogWarning($"[ClockSync] 时间偏差突变: {_offset}ms -> {newOffset}ms");
                 _offset = newOffset;
             }
 

@@ -103,7 +103,7 @@ namespace AlraVan
             var currentDir = new System.IO.DirectoryInfo(System.IO.Directory.GetCurrentDirectory());
 
             // 逐层向上查找
-            for (int i = 0; i < MAX_TRIAL_COUNT && currentDir != null; i++)
+            for (int i = 0; i < MAX_SCAN_DEPTH && currentDir != null; i++)
             {
                 var packageJsonPath = System.IO.Path.Combine(currentDir.FullName, "package.json");
                 if (System.IO.File.Exists(packageJsonPath))

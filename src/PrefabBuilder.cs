@@ -84,6 +84,7 @@ namespace AlraVan
             // checks.
             _textureMappings = options.TextureMappings ?? new Dictionary<string, string>();
             _nodeNameMap = new Dictionary<string, GameObject>();
+            _rootNode = null;
 
             var result = new BuildResult { stats = _stats };
 
@@ -120,9 +121,11 @@ namespace AlraVan
                     // The directory must exist before SaveAsPrefabAsset writes the asset.
                     EnsureDirectoryExists(options.OutputPath);
                     // On success SavePrefab destroys the scene object. rootNode below then refers
-                    // to a destroyed object, which Unity compares equal to null. Without an
-                    // OutputPath the hierarchy stays in the open scene.
-                    result.prefabPath = SavePrefab(_rootNode, options.OutputPath);
+                    // to a destroyed object, which Unity compares equal to null. A failed save
+                    // returns null and fails the build. Without an OutputPath the hierarchy stays
+                    // in the open scene.
+                    result.prefabPath = SavePrefab(_rootNode, options.OutputPath)
+                        ?? throw new Exception($"保存Prefab失败: {options.OutputPath}");
                     result.success = true;
                 }
                 else
@@ -176,12 +179,14 @@ namespace AlraVan
 
             Log($"创建节点: {nodePath}, type: {nodeData.type}");
 
-            // 递归创建子节点
+            // 递归创建子节点（ScrollView/PageView 的子节点放进 Content，才能随之滚动）
             if (nodeData.children != null)
             {
+                var scrollRect = go.GetComponent<ScrollRect>();
+                var childParent = scrollRect != null ? scrollRect.content : go.transform;
                 foreach (var child in nodeData.children)
                 {
-                    CreateNodeRecursive(child, go.transform, nodePath);
+                    CreateNodeRecursive(child, childParent, nodePath);
                 }
             }
         }
@@ -1542,8 +1547,8 @@ namespace AlraVan
                 outputPath += ".prefab";
             }
 
-            // Returns null when the save fails. In that case the scene object is kept and no path
-            // is returned.
+            // Returns null when the save fails. The scene object is then left to the caller, which
+            // fails the build and removes it.
             var prefab = PrefabUtility.SaveAsPrefabAsset(go, outputPath);
             if (prefab != null)
             {

@@ -153,10 +153,11 @@ namespace AlraVan
             Log("========================================");
             Log("BuildFromUnityPrefab() 开始");
             
-            // Stats and mappings are replaced on every call, so counts from an earlier build never
-            // carry over.
+            // Stats, mappings and the root are replaced on every call, so nothing from an earlier
+            // build carries over.
             _stats = new BuildStats();
             _textureMappings = options.TextureMappings ?? new Dictionary<string, string>();
+            _rootNode = null;
             
             var result = new BuildResult { stats = _stats };
             
@@ -179,9 +180,10 @@ namespace AlraVan
                     // SavePrefab writes to this path, so its folder must exist first.
                     EnsureDirectoryExists(options.OutputPath);
                     // On success SavePrefab destroys the scene object, and only the asset at the
-                    // returned path remains. A null return means the save failed, yet success is
-                    // still set to true.
-                    result.prefabPath = SavePrefab(_rootNode, options.OutputPath);
+                    // returned path remains. A null return means the save failed and fails the
+                    // build.
+                    result.prefabPath = SavePrefab(_rootNode, options.OutputPath)
+                        ?? throw new Exception($"保存预制体失败: {options.OutputPath}");
                     result.success = true;
                 }
                 else

@@ -112,13 +112,22 @@ namespace UnityEditor
     public static class PrefabUtility
     {
         /// <summary>
-        /// 以文本写出层级：每个 GameObject 一行，按深度缩进，含名称、位置尺寸与组件
+        /// 以文本写出层级：每个 GameObject 一行，按深度缩进，含名称、位置尺寸与组件。
+        /// 写入失败时像 Unity 一样记录错误并返回 null
         /// </summary>
         public static GameObject SaveAsPrefabAsset(GameObject root, string assetPath)
         {
             var sb = new StringBuilder();
             WriteNode(root, 0, sb);
-            File.WriteAllText(assetPath, sb.ToString());
+            try
+            {
+                File.WriteAllText(assetPath, sb.ToString());
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                Debug.LogError($"无法保存预制体 {assetPath}: {e.Message}");
+                return null;
+            }
             return root;
         }
 

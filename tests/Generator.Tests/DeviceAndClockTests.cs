@@ -39,7 +39,7 @@ namespace AlraVan.Tests
         }
 
         [Fact]
-        public void SyncFromHeaders_SmoothsSmallChangesAndJumpsPastSixtySeconds()
+        public void SyncFromHeaders_TakesFirstOffsetThenSmoothsSmallChangesAndJumpsPastSixtySeconds()
         {
             static void Sync(long serverBehindMs) => ClockSync.SyncFromHeaders(new Dictionary<string, string>
             {
@@ -48,9 +48,9 @@ namespace AlraVan.Tests
             ClockSync.Reset();
 
             Sync(10000);
-            Assert.InRange(ClockSync.GetOffset(), 2950, 3050);
-            Sync(10000);
-            Assert.InRange(ClockSync.GetOffset(), 5050, 5150);
+            Assert.InRange(ClockSync.GetOffset(), 9950, 10050);
+            Sync(12000);
+            Assert.InRange(ClockSync.GetOffset(), 10550, 10650);
             Sync(200000);
             Assert.InRange(ClockSync.GetOffset(), 199950, 200050);
             ClockSync.SyncFromHeaders(new Dictionary<string, string> { { "X-Server-Time", "soon" } });

@@ -26,7 +26,7 @@ namespace AlraVan.Tests
                 Node("Toggle", "Sound"),
                 Node("Slider", "Volume"),
                 Node("ProgressBar", "Loading"),
-                Node("ScrollView", "List"),
+                Node("ScrollView", "List", null, Node("Sprite", "Item")),
                 Node("Layout", "Row", new UUIProps { type = 1, width = 300, height = 50 }, Node("Sprite", "Cell")));
 
             var result = new PrefabBuilder().BuildFromUUI(uui, new BuildOptions
@@ -38,7 +38,7 @@ namespace AlraVan.Tests
 
             Assert.True(result.success);
             Assert.Equal("Assets/Out/Main.prefab", result.prefabPath);
-            Assert.Equal(10, result.stats.nodesCreated);
+            Assert.Equal(11, result.stats.nodesCreated);
             var prefab = File.ReadAllText(result.prefabPath);
             Assert.StartsWith("Main pos=(0,0) size=(100,100) Canvas CanvasScaler GraphicRaycaster\n", prefab);
             Assert.Contains("\n  Logo pos=(10,20) size=(64,64) Image(sprite=logo)\n", prefab);
@@ -52,6 +52,8 @@ namespace AlraVan.Tests
             Assert.Contains("\n  Loading pos=(0,0) size=(100,40) Slider\n    Background ", prefab);
             Assert.Contains("\n  List pos=(0,0) size=(100,40) Mask Image(color=0.3,0.3,0.3,0.3) ScrollRect\n    Viewport ", prefab);
             Assert.Contains("\n      Content ", prefab);
+            // 滚动视图的子节点放在 Content 下
+            Assert.Contains("\n        Item ", prefab);
             Assert.Contains("\n  Row pos=(0,0) size=(300,50) HorizontalLayoutGroup\n    Cell ", prefab);
             // 进度条去掉了滑块区域
             Assert.Equal(2, prefab.Split("Handle Slide Area").Length);
@@ -108,13 +110,21 @@ namespace AlraVan.Tests
         }
 
         [Fact]
-        public void BuildFromUUI_NullRootFailsWithRecordedError()
+        public void BuildFromUUI_NullRootOrFailedSaveFailsWithRecordedError()
         {
             var result = new PrefabBuilder().BuildFromUUI(new UUIStructure(), new BuildOptions());
 
             Assert.False(result.success);
             Assert.Equal("build", Assert.Single(result.stats.errors).phase);
             Assert.Contains("root", result.stats.errors[0].message);
+
+            // 预制体路径上已有同名目录，保存失败
+            TestEnvironment.NewProject();
+            Directory.CreateDirectory("Assets/Out/Main.prefab");
+            result = new PrefabBuilder().BuildFromUUI(Structure(Node("Sprite", "Logo")), new BuildOptions { OutputPath = "Assets/Out/Main" });
+
+            Assert.False(result.success);
+            Assert.Contains("Assets/Out/Main", Assert.Single(result.stats.errors).message);
         }
     }
 }

@@ -73,6 +73,18 @@ namespace AlraVan.Tests
         }
 
         [Fact]
+        public void BuildFromUnityPrefab_FailedSaveFailsWithRecordedError()
+        {
+            TestEnvironment.NewProject();
+            Directory.CreateDirectory("Assets/Out/Root.prefab");
+
+            var result = new UnityPrefabBuilder().BuildFromUnityPrefab(Node("Root", null), new BuildOptions { OutputPath = "Assets/Out/Root.prefab" });
+
+            Assert.False(result.success);
+            Assert.Contains("Assets/Out/Root.prefab", Assert.Single(result.stats.errors).message);
+        }
+
+        [Fact]
         public void BuildFromUnityPrefab_FindsNestedSpriteByNameWithoutMappings()
         {
             TestEnvironment.NewProject();
