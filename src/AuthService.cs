@@ -15,8 +15,8 @@ namespace AlraVan
         private string _cachedToken;
 
         // 认证状态管理
-        private const string KEY_TOKEN = "alravan_token";
-        private const string KEY_USER_INFO = "alravan_user_info";
+        internal const string KEY_TOKEN = "alravan_token";
+        internal const string KEY_USER_INFO = "alravan_user_info";
         private bool _initialized = false;
 
         // 试用状态

@@ -13,10 +13,6 @@ namespace AlraVan
     /// </summary>
     public class GeneratorWindow : EditorWindow
     {
-        // 与 AuthService 写入和清除的键一致
-        private const string KEY_TOKEN = "alravan_token";
-        private const string KEY_USER_INFO = "alravan_user_info";
-
         private AuthService _authService;
         private AIService _aiService;
         private ServerStatusResult _serverStatus;
@@ -50,7 +46,7 @@ namespace AlraVan
 
             _authService = new AuthService(Config.SERVER_URL);
             _authService.PreInitialize(deviceResult, deviceInfo,
-                EditorPrefs.GetString(KEY_TOKEN, ""), EditorPrefs.GetString(KEY_USER_INFO, ""));
+                EditorPrefs.GetString(AuthService.KEY_TOKEN, ""), EditorPrefs.GetString(AuthService.KEY_USER_INFO, ""));
             _aiService = new AIService(_authService, Config.SERVER_URL);
 
             if (!string.IsNullOrEmpty(_authService.Token))
@@ -143,7 +139,7 @@ namespace AlraVan
 
             _authService.UpdateToken(token);
             _authService.UpdateUsername(_email);
-            EditorPrefs.SetString(KEY_USER_INFO, _email);
+            EditorPrefs.SetString(AuthService.KEY_USER_INFO, _email);
             RefreshAuth();
             ShowMessage(true, $"已登录: {_email}");
         }
