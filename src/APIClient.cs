@@ -140,10 +140,10 @@ namespace AlraVan
                 // becomes HTTP_ERROR. A 403 is read as a credits problem, not a permissions one.
                 errorCode = statusCode switch
                 {
-                    401 => "UNAUTHORIZED",
-                    403 => "INSUFFICIENT_CREDITS",
-                    429 => "RATE_LIMITED",
-                    _ => statusCode >= 500 ? "SERVER_OFFLINE" : "HTTP_ERROR"
+                    401 => ErrorCodes.UNAUTHORIZED,
+                    403 => ErrorCodes.INSUFFICIENT_CREDITS,
+                    429 => ErrorCodes.RATE_LIMITED,
+                    _ => statusCode >= 500 ? ErrorCodes.SERVER_OFFLINE : "HTTP_ERROR"
                 };
             }
 

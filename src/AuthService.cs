@@ -72,7 +72,7 @@ namespace AlraVan
             _cachedToken = savedToken;
 
             // 预创建 ApiClient，供所有服务共享（保证 Token 一致）
-            ApiClient = new APIClient(_serverUrl, 300000);
+            ApiClient = new APIClient(_serverUrl, Config.REQUEST_TIMEOUT * 1000);
             ApiClient.SetDeviceId(deviceInfo.deviceId);
             ApiClient.SetDeviceInfo(deviceInfo);
 

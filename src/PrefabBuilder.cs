@@ -1306,8 +1306,8 @@ namespace AlraVan
             // 3. 尝试直接查找常见路径
             string[] searchPaths = new string[]
             {
-                $"Assets/AlraVan_Generated/Textures/{spriteName}",
-                $"Assets/AlraVan_Generated/Textures/{nameWithoutExt}",
+                $"{Config.OUTPUT_FOLDER}/Textures/{spriteName}",
+                $"{Config.OUTPUT_FOLDER}/Textures/{nameWithoutExt}",
                 $"Assets/Textures/{spriteName}",
                 $"Assets/Textures/{nameWithoutExt}",
                 $"Assets/Resources/{spriteName}",

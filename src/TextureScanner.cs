@@ -12,7 +12,7 @@ namespace AlraVan
         /// the root counted as depth 0.
         /// </summary>
         public static List<TextureFileInfo> ScanDirectory(
-            string directory, int maxDepth = 5, int maxFiles = 200)
+            string directory, int maxDepth = Config.MAX_SCAN_DEPTH, int maxFiles = Config.MAX_TEXTURE_FILES)
         {
             var results = new List<TextureFileInfo>();
 

@@ -332,7 +332,7 @@ namespace AlraVan
         private GameObject CreatePrefabNode(UnityPrefabNode nodeData, GameObject parent)
         {
             string prefabName = nodeData.prefab;
-            string prefabPath = "Assets/AlraVan_Generated/Prefabs/" + prefabName + ".prefab";
+            string prefabPath = Config.OUTPUT_FOLDER + "/Prefabs/" + prefabName + ".prefab";
 
             GameObject prefab = AssetDatabase.LoadAssetAtPath<GameObject>(prefabPath);
             if (prefab == null)
@@ -1051,8 +1051,8 @@ namespace AlraVan
 
             string[] directPaths = new[]
             {
-                "Assets/AlraVan_Generated/Textures/" + spriteName,
-                "Assets/AlraVan_Generated/Textures/" + baseName,
+                Config.OUTPUT_FOLDER + "/Textures/" + spriteName,
+                Config.OUTPUT_FOLDER + "/Textures/" + baseName,
                 "Assets/Textures/" + spriteName,
                 "Assets/Textures/" + baseName,
                 "Assets/Resources/" + spriteName,
