@@ -146,12 +146,11 @@ namespace AlraVan
             }
 
             var result = TransformResponse(response);
-            int nodeCount = CountNodes(result.UIStructure?.root);
 
             return new AIAnalyzeResult
             {
                 UIStructure = result.UIStructure,
-                NodeCount = nodeCount,
+                NodeCount = CountNodes(result.UIStructure?.root),
                 RawResponse = response.rawResponse,
                 Usage = result.Usage,
                 credits = result.credits,
@@ -160,7 +159,7 @@ namespace AlraVan
         }
 
         /// <summary>
-        /// TransformResponse
+        /// 将分析响应中的 UUI 转换为本地 UI 结构
         /// </summary>
         private AIAnalyzeResult TransformResponse(AnalyzeResponse response)
         {

@@ -179,7 +179,6 @@ namespace AlraVan
                 return null;
 
             var dims = GetDimensions(filePath);
-            var fileInfo = new FileInfo(filePath);
 
             return new TextureFileInfo
             {

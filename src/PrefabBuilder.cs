@@ -1003,7 +1003,7 @@ namespace AlraVan
             SetupRectTransform(rect, props);
 
             // 添加mask
-            var mask = go.AddComponent<Mask>();
+            go.AddComponent<Mask>();
 
             // 添加Image作为滚动区域
             var image = go.AddComponent<Image>();
@@ -1026,7 +1026,7 @@ namespace AlraVan
             viewportRect.offsetMin = Vector2.zero;
             viewportRect.offsetMax = Vector2.zero;
 
-            var viewportMask = viewportGo.AddComponent<Mask>();
+            viewportGo.AddComponent<Mask>();
             var viewportImage = viewportGo.AddComponent<Image>();
             viewportImage.color = Color.clear;
 
@@ -1179,10 +1179,9 @@ namespace AlraVan
         {
             // 查找Fill Area
             var fillAreaTransform = go.transform.Find("Fill Area");
-            Transform fillTransform;
             if (fillAreaTransform != null)
             {
-                fillTransform = fillAreaTransform.Find("Fill");
+                var fillTransform = fillAreaTransform.Find("Fill");
                 if (fillTransform != null)
                 {
                     var fillRect = fillTransform.GetComponent<RectTransform>();
@@ -1199,11 +1198,10 @@ namespace AlraVan
             }
 
             // 查找Handle Slide Area下的Handle
-            var sliderRectTransform = go.transform.Find("Handle Slide Area");
-            Transform handleTransform;
-            if (sliderRectTransform != null)
+            var handleAreaTransform = go.transform.Find("Handle Slide Area");
+            if (handleAreaTransform != null)
             {
-                handleTransform = sliderRectTransform.Find("Handle");
+                var handleTransform = handleAreaTransform.Find("Handle");
                 if (handleTransform != null)
                 {
                     var handleRect = handleTransform.GetComponent<RectTransform>();
@@ -1444,21 +1442,18 @@ namespace AlraVan
         private TextAnchor ParseAnchor(int horizontalAlign, int verticalAlign)
         {
             // 0 means left or top, 2 means right or bottom, and anything else is center.
-            int h = horizontalAlign;
-            int v = verticalAlign;
-
-            if (v == 0) // top
+            if (verticalAlign == 0) // top
             {
-                switch (h)
+                switch (horizontalAlign)
                 {
                     case 0: return TextAnchor.UpperLeft;
                     case 2: return TextAnchor.UpperRight;
                     default: return TextAnchor.UpperCenter;
                 }
             }
-            else if (v == 2) // bottom
+            else if (verticalAlign == 2) // bottom
             {
-                switch (h)
+                switch (horizontalAlign)
                 {
                     case 0: return TextAnchor.LowerLeft;
                     case 2: return TextAnchor.LowerRight;
@@ -1467,7 +1462,7 @@ namespace AlraVan
             }
             else // center
             {
-                switch (h)
+                switch (horizontalAlign)
                 {
                     case 0: return TextAnchor.MiddleLeft;
                     case 2: return TextAnchor.MiddleRight;

@@ -4,7 +4,6 @@ using System.IO;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.UI;
-using AlraVan;
 
 namespace AlraVan
 {
@@ -1565,8 +1564,8 @@ namespace AlraVan
             toggle.targetGraphic = backgroundGraphic;
             
             // 查找Background下的Checkmark子节点
-            var checkmarkGameObject = backgroundChild.Find("Checkmark");
-            if (checkmarkGameObject == null)
+            var checkmarkTransform = backgroundChild.Find("Checkmark");
+            if (checkmarkTransform == null)
             {
                 Debug.LogWarning($"[UnityPrefabBuilder] Toggle节点 '{go.name}' 的Background缺少Checkmark子节点");
                 // 创建默认Checkmark
@@ -1583,17 +1582,17 @@ namespace AlraVan
                 return;
             }
             
-            var checkmarkGraphic = checkmarkGameObject.GetComponent<Image>();
+            var checkmarkGraphic = checkmarkTransform.GetComponent<Image>();
             if (checkmarkGraphic == null)
             {
-                checkmarkGraphic = checkmarkGameObject.gameObject.AddComponent<Image>();
+                checkmarkGraphic = checkmarkTransform.gameObject.AddComponent<Image>();
                 checkmarkGraphic.color = new Color(0.2f, 0.6f, 1f, 1f);
                 Log($"[SetupToggleReferences] 为Checkmark添加Image组件");
             }
             
             toggle.graphic = checkmarkGraphic;
             
-            Log($"[SetupToggleReferences] 设置Toggle引用: targetGraphic={backgroundChild.name}, graphic={checkmarkGameObject.name}");
+            Log($"[SetupToggleReferences] 设置Toggle引用: targetGraphic={backgroundChild.name}, graphic={checkmarkTransform.name}");
         }
 
         /// <summary>
