@@ -95,9 +95,8 @@ namespace AlraVan
                     .Equals(name, System.StringComparison.OrdinalIgnoreCase));
             if (exactMatch != null) return exactMatch;
 
-            var partialMatch = textures.FirstOrDefault(
+            return textures.FirstOrDefault(
                 t => t.fileName.IndexOf(name, System.StringComparison.OrdinalIgnoreCase) >= 0);
-            return partialMatch;
         }
     }
 }

@@ -26,14 +26,12 @@ namespace AlraVan
 
             // Only version, root and warnings reach the result, so any other field on the input
             // structure is dropped here. A missing version falls back to "1.0.0".
-            var localStructure = new UUIStructure
+            return new UUIStructure
             {
                 version = uui.version ?? "1.0.0",
                 root = ConvertNode(uui.root),
                 warnings = uui.warnings
             };
-
-            return localStructure;
         }
 
         /// <summary>
@@ -82,8 +80,7 @@ namespace AlraVan
                     {
                         // Children go through the child-node converter, not this one, because the
                         // children list holds the child node type rather than the root type.
-                        var convertedChild = ConvertChildNode(child);
-                        localNode.children.Add(convertedChild);
+                        localNode.children.Add(ConvertChildNode(child));
                     }
                 }
             }
@@ -133,8 +130,7 @@ namespace AlraVan
                     {
                         // Recursion depth follows the tree depth, so a very deeply nested layout
                         // can exhaust the stack.
-                        var convertedChild = ConvertChildNode(child);
-                        localNode.children.Add(convertedChild);
+                        localNode.children.Add(ConvertChildNode(child));
                     }
                 }
             }
@@ -332,14 +328,12 @@ namespace AlraVan
             }
 
             // 转换为 UUI 格式
-            var uui = new UUIStructure
+            return new UUIStructure
             {
                 version = local.version ?? "1.0.0",
                 root = ConvertToUuiNode(local.root),
                 warnings = local.warnings
             };
-
-            return uui;
         }
 
         /// <summary>
