@@ -151,8 +151,8 @@ namespace AlraVan
         {
             try
             {
-                var dedicated = TextureScanner.ScanDirectory(_dedicatedFolder, Config.MAX_SCAN_DEPTH, Config.MAX_TEXTURE_FILES);
-                var common = TextureScanner.ScanDirectory(_commonFolder, Config.MAX_SCAN_DEPTH, Config.MAX_TEXTURE_FILES);
+                var dedicated = TextureScanner.ScanDirectory(_dedicatedFolder);
+                var common = TextureScanner.ScanDirectory(_commonFolder);
 
                 // 公共切图去重后放入 Common，专用切图拷贝到 Textures 下
                 var texturesFolder = Config.OUTPUT_FOLDER + "/Textures";
