@@ -179,14 +179,12 @@ namespace AlraVan
 
             Log($"创建节点: {nodePath}, type: {nodeData.type}");
 
-            // 递归创建子节点（ScrollView/PageView 的子节点放进 Content，才能随之滚动）
+            // 递归创建子节点
             if (nodeData.children != null)
             {
-                var scrollRect = go.GetComponent<ScrollRect>();
-                var childParent = scrollRect != null ? scrollRect.content : go.transform;
                 foreach (var child in nodeData.children)
                 {
-                    CreateNodeRecursive(child, childParent, nodePath);
+                    CreateNodeRecursive(child, go.transform, nodePath);
                 }
             }
         }

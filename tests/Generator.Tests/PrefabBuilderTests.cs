@@ -26,7 +26,7 @@ namespace AlraVan.Tests
                 Node("Toggle", "Sound"),
                 Node("Slider", "Volume"),
                 Node("ProgressBar", "Loading"),
-                Node("ScrollView", "List", null, Node("Sprite", "Item")),
+                Node("ScrollView", "List", null, Node("Sprite", "Item", new UUIProps { y = 150, width = 200, height = 80 })),
                 Node("Layout", "Row", new UUIProps { type = 1, width = 300, height = 50 }, Node("Sprite", "Cell")));
 
             var result = new PrefabBuilder().BuildFromUUI(uui, new BuildOptions
@@ -52,8 +52,8 @@ namespace AlraVan.Tests
             Assert.Contains("\n  Loading pos=(0,0) size=(100,40) Slider\n    Background ", prefab);
             Assert.Contains("\n  List pos=(0,0) size=(100,40) Mask Image(color=0.3,0.3,0.3,0.3) ScrollRect\n    Viewport ", prefab);
             Assert.Contains("\n      Content ", prefab);
-            // 滚动视图的子节点放在 Content 下
-            Assert.Contains("\n        Item ", prefab);
+            // 滚动视图的子节点留在该节点下，位置照描述
+            Assert.Contains("\n    Item pos=(0,150) size=(200,80) ", prefab);
             Assert.Contains("\n  Row pos=(0,0) size=(300,50) HorizontalLayoutGroup\n    Cell ", prefab);
             // 进度条去掉了滑块区域
             Assert.Equal(2, prefab.Split("Handle Slide Area").Length);
